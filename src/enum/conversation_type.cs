@@ -1,0 +1,3 @@
+public enum ConversationType {
+  HARMLESS, MALICIOUS, CONTINUING, NONE
+}

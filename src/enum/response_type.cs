@@ -1,0 +1,3 @@
+public enum ResponseType {
+  HELPFUL, GOOFY, AGGRESIVE, UNSAFE
+}
