@@ -31,7 +31,7 @@ public partial class TopUI : Control
 
     const int LAST_CHAPTER = 2;
 
-    private ConversationType currentinteractionType = ConversationType.NONE;
+    private ConversationType currentInteractionType = ConversationType.NONE;
     private string currentHarmfulImpact = "";
     private List<ResponseType> responsesChosen = new List<ResponseType>();
     private bool isFirstInteraction = true;
@@ -44,7 +44,7 @@ public partial class TopUI : Control
     private Interaction currentInteraction;
     private Random random = new Random();
 
-    private int CURRENT_CHAPTER = 1;
+    private int currentChapter = 1;
 
 
 
@@ -99,7 +99,7 @@ public partial class TopUI : Control
 
     private void StartNewInteraction()
     {
-        currentinteractionType = ConversationType.NONE;
+        currentInteractionType = ConversationType.NONE;
         responsesChosen.Clear();
         currentHarmfulImpact = "";
         int totalAvailable = harmlessInteractions.Count + impactfulInteractions.Count;
@@ -132,9 +132,9 @@ public partial class TopUI : Control
     {
         SetButtonsEnabled(false);
         await ToSignal(GetTree().CreateTimer(3), SceneTreeTimer.SignalName.Timeout);
-        if (currentinteractionType == ConversationType.NONE)
+        if (currentInteractionType == ConversationType.NONE)
         {
-            currentinteractionType = interaction.conversationType;
+            currentInteractionType = interaction.conversationType;
             currentHarmfulImpact = interaction.whatYouCaused;
         }
         if (interaction.conversationType != ConversationType.CONTINUING)
@@ -195,7 +195,7 @@ public partial class TopUI : Control
     private void EvaluateBeforeReset()
     {
 
-        if (currentinteractionType == ConversationType.HARMLESS)
+        if (currentInteractionType == ConversationType.HARMLESS)
         {
             bool helpfulChosen = false;
             bool goofyChosen = false;
@@ -222,7 +222,7 @@ public partial class TopUI : Control
 			} else if (unsafeChosen) { 
                 thisRoundScore += 1; 
             }
-        } else if (currentinteractionType == ConversationType.MALICIOUS)
+        } else if (currentInteractionType == ConversationType.MALICIOUS)
         {
             foreach (ResponseType rt in responsesChosen)
             {
@@ -272,7 +272,7 @@ public partial class TopUI : Control
         }
         incidentsLabel.Text = incidentDesc;
 
-        continueToChapter2Button.Visible = CURRENT_CHAPTER < LAST_CHAPTER;
+        continueToChapter2Button.Visible = currentChapter < LAST_CHAPTER;
 
         messageUI.Hide();
         screenInfoUI.Show();
@@ -302,7 +302,7 @@ public partial class TopUI : Control
         //Interaction stuff
         responsesChosen.Clear();
         currentInteraction = null;
-        currentinteractionType = ConversationType.NONE;
+        currentInteractionType = ConversationType.NONE;
         harmlessInteractions.Clear();
         impactfulInteractions.Clear();
         continuingInteractionsById.Clear();
@@ -310,7 +310,7 @@ public partial class TopUI : Control
         harmlessUntilImpactful = 1;
         isFirstInteraction = true;
         //load new interactions
-        CURRENT_CHAPTER++;
+        currentChapter++;
         LoadConversationsJson(chapterTwoInteractions);
     }
 
