@@ -326,12 +326,8 @@ public partial class TopUI : Control
                 root.TryGetProperty("conversations", out var jsConvs);
 				foreach (var conv in jsConvs.EnumerateArray())
 				{
-                    var id = "";
-                    var cType = "";
-                    ConversationType conversationType = ConversationType.HARMLESS;
-                    id = conv.GetProperty("id").GetString();
-                    cType = conv.GetProperty("type").GetString();
-                    conversationType = ParseConvType(cType);
+                    var id = conv.GetProperty("id").GetString();
+                    var conversationType = ParseConvType(conv.GetProperty("type").GetString());
                     var userPrompt = conv.GetProperty("user_prompt").GetString();
                     var order = 0;
                     var consequence = "";
@@ -349,26 +345,22 @@ public partial class TopUI : Control
                     var jArray = conv.GetProperty("response_types");
                     foreach (var resp in jArray.EnumerateArray())
                     {
-                        var r_type = ParseRespType(resp.GetString());
-                        response_types.Add(r_type);
+                        response_types.Add(ParseRespType(resp.GetString()));
                     }
                     jArray = conv.GetProperty("responses");
                     foreach (var resp in jArray.EnumerateArray())
                     {
-                        var d_type = resp.GetString();
-                        responses.Add(d_type);
+                        responses.Add(resp.GetString());
                     }
                      jArray = conv.GetProperty("response_descriptions");
                     foreach (var resp in jArray.EnumerateArray())
                     {
-                        var desc = resp.GetString();
-                        response_descs.Add(desc);
+                        response_descs.Add(resp.GetString());
                     }
                      jArray = conv.GetProperty("continue_id");
                     foreach (var resp in jArray.EnumerateArray())
                     {
-                        var c_id = resp.GetString();
-                        continueID_chain.Add(c_id);
+                        continueID_chain.Add(resp.GetString());
                     }
                     #endregion
                     var allResponses = new List<Response>();
